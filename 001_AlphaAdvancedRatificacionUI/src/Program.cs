@@ -124,7 +124,7 @@ namespace Alpha.Advanced.Ratificacion.UI
             string token = "";
             if ((usuarioAdv != "") && (claveAdv != ""))
             {
-                token = api.ObtenerTokenApiSintia(usuarioAdv, claveAdv);
+                token = api.ObtenerTokenApiZaltano(usuarioAdv, claveAdv);
             }
 
             if (token.StartsWith("ERROR: ") || (usuarioAdv == "") || (claveAdv == ""))
