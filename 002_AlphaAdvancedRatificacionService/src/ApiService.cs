@@ -3,6 +3,7 @@ using Newtonsoft.Json;
 using Newtonsoft.Json.Serialization;
 using System;
 using System.Collections.Generic;
+using System.Configuration;
 using System.Text;
 
 namespace Alpha.Advanced.Ratificacion.Services
@@ -13,6 +14,8 @@ namespace Alpha.Advanced.Ratificacion.Services
     /// </summary>
     public class ApiService
     {
+        private static readonly string urlApi = ConfigurationManager.AppSettings["urlapi"] ?? "https://api.broker.example";
+
         /// <summary>
         /// Returns "accessToken:usuario" on success, "ERROR: " plus the server message on a 4xx
         /// reply, and rethrows on 5xx.
@@ -23,7 +26,7 @@ namespace Alpha.Advanced.Ratificacion.Services
             // user name and password.
             paramsLogin paramsLogin = new paramsLogin { UserName = usuario, Password = password, cuitDespachante = "", aduana = "" };
             var ser1 = JsonConvert.SerializeObject(paramsLogin, Formatting.Indented);
-            string url = "https://api.broker.example/Account/ValidLogin";
+            string url = urlApi + "/Account/ValidLogin";
             var data = ser1;
             var contentType = "application/json";
             var method = "POST";
@@ -83,7 +86,7 @@ namespace Alpha.Advanced.Ratificacion.Services
         public string VerificarSesionAFIP (string token, string cuit) {
             paramSesionAFIP paramSesionAFIP = new paramSesionAFIP { Cuit = cuit };
             var ser1 = JsonConvert.SerializeObject(paramSesionAFIP, Formatting.Indented);
-            string url = "https://api.broker.example/Ratificacion/GetSessionInfo";
+            string url = urlApi + "/Ratificacion/GetSessionInfo";
             var data = ser1;
             var contentType = "application/json";
             var method = "POST";
@@ -130,7 +133,7 @@ namespace Alpha.Advanced.Ratificacion.Services
         {
             paramDelegacionKitMaria paramDelegacionKitMaria = new paramDelegacionKitMaria { cuitDespa = cuit };
             var ser1 = JsonConvert.SerializeObject(paramDelegacionKitMaria, Formatting.Indented);
-            string url = "https://api.broker.example/KitMaria/KitDelegado";
+            string url = urlApi + "/KitMaria/KitDelegado";
             var data = ser1;
             var contentType = "application/json";
             var method = "POST";
@@ -162,7 +165,7 @@ namespace Alpha.Advanced.Ratificacion.Services
         {
             ParamLoginAFIP paramLogin = new ParamLoginAFIP { Cuit = cuit, Password = password , Token = token };
             var ser1 = JsonConvert.SerializeObject(paramLogin, Formatting.Indented);
-            string url = "https://api.broker.example/Ratificacion/Login";
+            string url = urlApi + "/Ratificacion/Login";
             var data = ser1;
             var contentType = "application/json";
             var method = "POST";
@@ -227,7 +230,7 @@ namespace Alpha.Advanced.Ratificacion.Services
             };
              
             var ser = JsonConvert.SerializeObject(paramCanRat, Formatting.Indented);
-            string url = "https://api.broker.example/Ratificacion/CanRatificarDespacho";
+            string url = urlApi + "/Ratificacion/CanRatificarDespacho";
             var data = ser;
             var contentType = "application/json";
             var method = "POST";
@@ -309,7 +312,7 @@ namespace Alpha.Advanced.Ratificacion.Services
             };
 
             var ser1 = JsonConvert.SerializeObject(paramRat, Formatting.Indented);
-            string url = "https://api.broker.example/Ratificacion/TryRatificarDespacho";
+            string url = urlApi + "/Ratificacion/TryRatificarDespacho";
             var data = ser1;
             var contentType = "application/json";
             var method = "POST";

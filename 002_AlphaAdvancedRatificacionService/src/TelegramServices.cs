@@ -1,6 +1,7 @@
 namespace Alpha.Advanced.Ratificacion.Services
 {
     using System;
+    using System.Configuration;
     using System.Net;
     using System.IO;
     using System.Web;
@@ -11,6 +12,8 @@ namespace Alpha.Advanced.Ratificacion.Services
     /// </summary>
     public class TelegramServices
     {
+        private static readonly string urlTelegram = ConfigurationManager.AppSettings["urltelegram"] ?? "https://api.telegram.org";
+
         public string mensaje { get; set; }
 
         public TelegramServices(string mensaje)
@@ -26,7 +29,7 @@ namespace Alpha.Advanced.Ratificacion.Services
                 // request.
                 string mensajeURL = HttpUtility.UrlEncode(mensaje);
 
-                var request = (HttpWebRequest)System.Net.WebRequest.Create("https://api.telegram.org/bot<BOT_TOKEN>/sendMessage?chat_id=<CHAT_ID>&text=" + mensajeURL);
+                var request = (HttpWebRequest)System.Net.WebRequest.Create(urlTelegram + "/bot<BOT_TOKEN>/sendMessage?chat_id=<CHAT_ID>&text=" + mensajeURL);
                 request.Method = "GET";
 
                 using (var response = (HttpWebResponse)request.GetResponse())
