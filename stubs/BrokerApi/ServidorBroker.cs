@@ -180,7 +180,7 @@ namespace Alpha.Advanced.Ratificacion.Stubs
 
         private JObject Combo(string cuit, string nombre)
         {
-            return (JObject)Cuit(cuit)?[nombre]?.DeepClone() ?? new JObject();
+            return (JObject)Cuit(cuit)?[nombre] ?? new JObject();
         }
 
         private static JObject Parsed(string apiMessage, JToken responseObject)
