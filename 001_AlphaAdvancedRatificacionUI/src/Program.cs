@@ -32,6 +32,10 @@ namespace Alpha.Advanced.Ratificacion.UI
             {
                 String[] commandLineArgs = Environment.GetCommandLineArgs();
                 Console.WriteLine("Sintia Advanced \n www.producto-aduana.example");
+                if (commandLineArgs.Length == 2 && commandLineArgs[1].Contains("-ToastActivated"))
+                {
+                    return (int)ExitCode.Success;
+                }
                 if (commandLineArgs.Length != 3)
                 {
                     MessageBox.Show("Ratificación de Operación - Argumentos inválidos",
@@ -81,7 +85,14 @@ namespace Alpha.Advanced.Ratificacion.UI
                 "Ratificacion Despacho", MessageBoxButtons.OK, MessageBoxIcon.Error,
                 MessageBoxDefaultButton.Button1, MessageBoxOptions.ServiceNotification);
                 Logger.Error("WEB Error CUIT:" + aCuit + " Despacho " + aDespacho + " // " + ex.Message + " ");
-                new TelegramServices("RatifiWebError CUIT:" + aCuit + " Despacho " + aDespacho + " " + ex.Message);
+                try
+                {
+                    new TelegramServices("RatifiWebError CUIT:" + aCuit + " Despacho " + aDespacho + " " + ex.Message);
+                }
+                catch (WebException)
+                {
+                    // sin conexión con el chat: el error ya se mostró y quedó en el log
+                }
 
                 return (int)ExitCode.ErrorAPI;
             }
@@ -91,7 +102,14 @@ namespace Alpha.Advanced.Ratificacion.UI
                 "Ratificacion Despacho", MessageBoxButtons.OK, MessageBoxIcon.Error,
                 MessageBoxDefaultButton.Button1, MessageBoxOptions.ServiceNotification);
                 Logger.Error("Error CUIT:" + aCuit + " Despacho " + aDespacho + " // " + ex1.Message);
-                new TelegramServices("RatifiError CUIT:" + aCuit + " Despacho " + aDespacho + " " + ex1.Message);
+                try
+                {
+                    new TelegramServices("RatifiError CUIT:" + aCuit + " Despacho " + aDespacho + " " + ex1.Message);
+                }
+                catch (WebException)
+                {
+                    // sin conexión con el chat: el error ya se mostró y quedó en el log
+                }
 
                 return (int)ExitCode.ErrorDesconocido;
             }
@@ -130,6 +148,7 @@ namespace Alpha.Advanced.Ratificacion.UI
             if (token.StartsWith("ERROR: ") || (usuarioAdv == "") || (claveAdv == ""))
             {
                 Logger.Error("Acceder ADVANCED " + token);
+                token = "";
 
                 Application.EnableVisualStyles();
                 Application.SetCompatibleTextRenderingDefault(false);

@@ -18,7 +18,7 @@ namespace Alpha.Advanced.Ratificacion.Services
 
         /// <summary>
         /// Returns "accessToken:usuario" on success, "ERROR: " plus the server message on a 4xx
-        /// reply, and rethrows on 5xx.
+        /// reply, and rethrows on 5xx or when no reply arrives.
         /// </summary>
         public string ObtenerTokenApiZaltano(string usuario, string password)
         {
@@ -57,18 +57,25 @@ namespace Alpha.Advanced.Ratificacion.Services
                 catch (System.Net.WebException webEx)
                 {
                     // A WebException without an HTTP response, such as a DNS or connection
-                    // failure, makes this cast yield null and the next line throws.
+                    // failure, goes to the caller as it is.
                     var responseException = (webEx.Response as System.Net.HttpWebResponse);
+                    if (responseException == null)
+                    {
+                        throw;
+                    }
                     var statusCode = (int)responseException.StatusCode;
 
                     // Status codes outside 400 and above fall through, leaving token empty, so an
                     // empty return means neither success nor a recognised error.
                     if (statusCode >= 400 && statusCode < 500) //para el caso de que el login tire un error, en este caso 400 significa que el usuario y/o constraseņa son incorrectos
                     {
-                        var reader = new System.IO.StreamReader(webEx.Response.GetResponseStream());
-                        var msj = reader.ReadToEnd();
-                        errorPost errorPost = JsonConvert.DeserializeObject<errorPost>(msj, jss);
-                        token = "ERROR: " + errorPost.Message;
+                        using (webEx.Response)
+                        using (var reader = new System.IO.StreamReader(webEx.Response.GetResponseStream()))
+                        {
+                            var msj = reader.ReadToEnd();
+                            errorPost errorPost = JsonConvert.DeserializeObject<errorPost>(msj, jss);
+                            token = "ERROR: " + errorPost.Message;
+                        }
                     }
                     else if (statusCode >= 500) //para errores de servidor
                     {

@@ -5,6 +5,8 @@ using System;
 using System.Configuration;
 using System.IO;
 using System.Linq;
+using System.Net;
+using System.Reflection;
 using Xunit;
 
 namespace Alpha.Advanced.Ratificacion.Tests
@@ -44,6 +46,23 @@ namespace Alpha.Advanced.Ratificacion.Tests
             Assert.False(token.StartsWith("ERROR: "));
             Assert.EndsWith(":despachante", token);
             Assert.Equal("ERROR: Usuario o contraseña incorrectos", api.ObtenerTokenApiZaltano("despachante", "otra"));
+        }
+
+        [Fact]
+        public void TokenSinServidorDaElErrorDeRed()
+        {
+            FieldInfo urlApi = typeof(ApiService).GetField("urlApi", BindingFlags.NonPublic | BindingFlags.Static);
+            object url = urlApi.GetValue(null);
+            urlApi.SetValue(null, "http://127.0.0.1:1");
+            try
+            {
+                WebException ex = Assert.Throws<WebException>(() => Token());
+                Assert.Null(ex.Response);
+            }
+            finally
+            {
+                urlApi.SetValue(null, url);
+            }
         }
 
         [Fact]
