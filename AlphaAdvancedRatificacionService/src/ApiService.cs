@@ -25,9 +25,8 @@ namespace Alpha.Advanced.Ratificacion.Services
             // Despachante CUIT and aduana go as empty strings, so this login is bound only to the
             // user name and password.
             paramsLogin paramsLogin = new paramsLogin { UserName = usuario, Password = password, cuitDespachante = "", aduana = "" };
-            var ser1 = JsonConvert.SerializeObject(paramsLogin, Formatting.Indented);
+            var data = JsonConvert.SerializeObject(paramsLogin, Formatting.Indented);
             string url = urlApi + "/Account/ValidLogin";
-            var data = ser1;
             var contentType = "application/json";
             var method = "POST";
             string token = "";
@@ -92,9 +91,8 @@ namespace Alpha.Advanced.Ratificacion.Services
         //si en no existe ninguna sesion -> error NullCookieContainer parsedresponse vacio
         public string VerificarSesionAFIP (string token, string cuit) {
             paramSesionAFIP paramSesionAFIP = new paramSesionAFIP { Cuit = cuit };
-            var ser1 = JsonConvert.SerializeObject(paramSesionAFIP, Formatting.Indented);
+            var data = JsonConvert.SerializeObject(paramSesionAFIP, Formatting.Indented);
             string url = urlApi + "/Ratificacion/GetSessionInfo";
-            var data = ser1;
             var contentType = "application/json";
             var method = "POST";
 
@@ -139,9 +137,8 @@ namespace Alpha.Advanced.Ratificacion.Services
         public bool VerificarDelegacionKitMaria (string token, string cuit)
         {
             paramDelegacionKitMaria paramDelegacionKitMaria = new paramDelegacionKitMaria { cuitDespa = cuit };
-            var ser1 = JsonConvert.SerializeObject(paramDelegacionKitMaria, Formatting.Indented);
+            var data = JsonConvert.SerializeObject(paramDelegacionKitMaria, Formatting.Indented);
             string url = urlApi + "/KitMaria/KitDelegado";
-            var data = ser1;
             var contentType = "application/json";
             var method = "POST";
 
@@ -171,9 +168,8 @@ namespace Alpha.Advanced.Ratificacion.Services
         public string IniciarSesionAFIP (string accessToken, string cuit, string password, string token = "")
         {
             ParamLoginAFIP paramLogin = new ParamLoginAFIP { Cuit = cuit, Password = password , Token = token };
-            var ser1 = JsonConvert.SerializeObject(paramLogin, Formatting.Indented);
+            var data = JsonConvert.SerializeObject(paramLogin, Formatting.Indented);
             string url = urlApi + "/Ratificacion/Login";
-            var data = ser1;
             var contentType = "application/json";
             var method = "POST";
 
@@ -236,9 +232,8 @@ namespace Alpha.Advanced.Ratificacion.Services
                 ResultMessage = ""
             };
              
-            var ser = JsonConvert.SerializeObject(paramCanRat, Formatting.Indented);
+            var data = JsonConvert.SerializeObject(paramCanRat, Formatting.Indented);
             string url = urlApi + "/Ratificacion/CanRatificarDespacho";
-            var data = ser;
             var contentType = "application/json";
             var method = "POST";
 
@@ -318,9 +313,8 @@ namespace Alpha.Advanced.Ratificacion.Services
                 TipoAgente = tipoAgente
             };
 
-            var ser1 = JsonConvert.SerializeObject(paramRat, Formatting.Indented);
+            var data = JsonConvert.SerializeObject(paramRat, Formatting.Indented);
             string url = urlApi + "/Ratificacion/TryRatificarDespacho";
-            var data = ser1;
             var contentType = "application/json";
             var method = "POST";
 

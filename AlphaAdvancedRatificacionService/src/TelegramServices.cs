@@ -29,10 +29,10 @@ namespace Alpha.Advanced.Ratificacion.Services
                 // request.
                 string mensajeURL = HttpUtility.UrlEncode(mensaje);
 
-                var request = (HttpWebRequest)System.Net.WebRequest.Create(urlTelegram + "/bot<BOT_TOKEN>/sendMessage?chat_id=<CHAT_ID>&text=" + mensajeURL);
+                var request = WebRequest.Create(urlTelegram + "/bot<BOT_TOKEN>/sendMessage?chat_id=<CHAT_ID>&text=" + mensajeURL);
                 request.Method = "GET";
 
-                using (var response = (HttpWebResponse)request.GetResponse())
+                using (var response = request.GetResponse())
                 {
                     using (var stream = response.GetResponseStream())
                     {
