@@ -38,7 +38,7 @@ namespace Alpha.Advanced.Ratificacion.Services
             Log.Info(msg);
         }
 
-        public static void Warnin(object msg)
+        public static void Warn(object msg)
         {
             Log.Warn(msg);
         }

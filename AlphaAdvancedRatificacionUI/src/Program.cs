@@ -344,7 +344,7 @@ namespace Alpha.Advanced.Ratificacion.UI
             }
             else
             {
-                Logger.Warnin("Se envio ratificacion Despacho: " + despacho + " CUIT: " +
+                Logger.Warn("Se envio ratificacion Despacho: " + despacho + " CUIT: " +
                     cuit + " Mensaje Desconocido: " + mensaje);
                 MessageBox.Show(mensaje + "\n\nDespacho: " + despacho + " CUIT: " + cuit, "Ratificacion Despachos", MessageBoxButtons.OK, MessageBoxIcon.Warning);
             }
