@@ -210,7 +210,7 @@ namespace Alpha.Advanced.Ratificacion.UI
 
             //verificar login del cliente que en principio es el mismo que el despachante (cuit)
             string cuitSesionAfip = cuit;
-            string r;
+            string estadoSesionAfip;
             try
             {
                 //tenemos alias (nick) del cuit de inicio de sesion (por empresa)
@@ -220,7 +220,7 @@ namespace Alpha.Advanced.Ratificacion.UI
                     cuitSesionAfip = usuarioAfip;
                 }
 
-                r = api.VerificarSesionAFIP(token, cuitSesionAfip);
+                estadoSesionAfip = api.VerificarSesionAFIP(token, cuitSesionAfip);
             }
             catch (Exception ex)
             {
@@ -230,7 +230,7 @@ namespace Alpha.Advanced.Ratificacion.UI
                 throw ex;
             }
 
-            if (r.StartsWith("No session found"))
+            if (estadoSesionAfip.StartsWith("No session found"))
             {
                 Application.EnableVisualStyles();
 
@@ -326,14 +326,14 @@ namespace Alpha.Advanced.Ratificacion.UI
                     aMensaje = mensaje.Replace("OK ","");
                 }
 
-                frmNotificacion m = new frmNotificacion();
-                m.StartPosition = FormStartPosition.Manual;
-                Screen ubicacion = Screen.FromPoint(m.Location);
-                m.Location = new System.Drawing.Point(ubicacion.WorkingArea.Width - m.Width, ubicacion.WorkingArea.Height - m.Height);
-                m.despacho = despacho;
-                m.mensaje = mensaje.Replace("OK ", "");
+                frmNotificacion notificacion = new frmNotificacion();
+                notificacion.StartPosition = FormStartPosition.Manual;
+                Screen ubicacion = Screen.FromPoint(notificacion.Location);
+                notificacion.Location = new System.Drawing.Point(ubicacion.WorkingArea.Width - notificacion.Width, ubicacion.WorkingArea.Height - notificacion.Height);
+                notificacion.despacho = despacho;
+                notificacion.mensaje = mensaje.Replace("OK ", "");
 
-                Application.Run(m);
+                Application.Run(notificacion);
 
                 new Microsoft.Toolkit.Uwp.Notifications.ToastContentBuilder()
                     .AddArgument("action", "viewConversation")

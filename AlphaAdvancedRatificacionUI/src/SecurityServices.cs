@@ -23,16 +23,16 @@ namespace Alpha.Advanced.Ratificacion.UI
 
         public static string Set(string Data, string Password, int Bits)
         {
-            byte[] ArregloServicios = System.Text.Encoding.Unicode.GetBytes(Data);
+            byte[] ArregloDatos = System.Text.Encoding.Unicode.GetBytes(Data);
             PasswordDeriveBytes Derivar = new PasswordDeriveBytes(Password,
                 System.Text.Encoding.ASCII.GetBytes("SALT_PLACEHOLDER"));
 
             if (Bits == 128)
-            { return Convert.ToBase64String(Segurizar(ArregloServicios, Derivar.GetBytes(16), Derivar.GetBytes(16))); }
+            { return Convert.ToBase64String(Segurizar(ArregloDatos, Derivar.GetBytes(16), Derivar.GetBytes(16))); }
             if (Bits == 192)
-            { return Convert.ToBase64String(Segurizar(ArregloServicios, Derivar.GetBytes(24), Derivar.GetBytes(16))); }
+            { return Convert.ToBase64String(Segurizar(ArregloDatos, Derivar.GetBytes(24), Derivar.GetBytes(16))); }
             if (Bits == 256)
-            { return Convert.ToBase64String(Segurizar(ArregloServicios, Derivar.GetBytes(32), Derivar.GetBytes(16))); }
+            { return Convert.ToBase64String(Segurizar(ArregloDatos, Derivar.GetBytes(32), Derivar.GetBytes(16))); }
             return Bits.ToString();
         }
 
@@ -50,22 +50,22 @@ namespace Alpha.Advanced.Ratificacion.UI
         public static string UnSet(string Data, string Password, int Bits) {
             try
             {
-                byte[] ArregloServicios = Convert.FromBase64String(Data);
+                byte[] ArregloDatos = Convert.FromBase64String(Data);
                 PasswordDeriveBytes Derivar = new PasswordDeriveBytes(Password,
                    System.Text.Encoding.ASCII.GetBytes("SALT_PLACEHOLDER"));
                 if (Bits == 128)
                 {
-                    byte[] dato = DesSegurizar(ArregloServicios, Derivar.GetBytes(16), Derivar.GetBytes(16));
+                    byte[] dato = DesSegurizar(ArregloDatos, Derivar.GetBytes(16), Derivar.GetBytes(16));
                     return System.Text.Encoding.Unicode.GetString(dato);
                 }
                 if (Bits == 192)
                 {
-                    byte[] dato = DesSegurizar(ArregloServicios, Derivar.GetBytes(24), Derivar.GetBytes(16));
+                    byte[] dato = DesSegurizar(ArregloDatos, Derivar.GetBytes(24), Derivar.GetBytes(16));
                     return System.Text.Encoding.Unicode.GetString(dato);
                 }
                 if (Bits == 256)
                 {
-                    byte[] dato = DesSegurizar(ArregloServicios, Derivar.GetBytes(32), Derivar.GetBytes(16));
+                    byte[] dato = DesSegurizar(ArregloDatos, Derivar.GetBytes(32), Derivar.GetBytes(16));
                     return System.Text.Encoding.Unicode.GetString(dato);
                 }
                 return Bits.ToString();
